@@ -108,8 +108,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             EngineCurrencyManager.AssertNotNull(ref engine);
             PrepareTemplates(engine, parameters);
-            // An empty connection list produces an empty Entries array. GenerateWarnings then
-            // receives a null first connection and reads its ConnectionType.
+            // An empty connection list produces a page with no entries and no warnings.
             var overviewModel = GenerateEntryModel(engine, connections, title, parameters);
             
             return registeredTemplates["Template"](overviewModel);
@@ -475,6 +474,34 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return result.Where(x => !string.IsNullOrWhiteSpace(x.Value)).ToArray();
         }
 
+        /// <summary>
+        /// PAM entries have their own rows. Other entries get one audit row, with the modification
+        /// date, how long ago it was and who made it, when the entry was modified.
+        /// </summary>
+        private static OverviewRow[] GenerateAdditionalInfoSectionRows(ConnectionEngine engine, Connection connection, HtmlExportParameters parameters)
+        {
+            if (connection.ConnectionType == ConnectionType.PAM)
+            {
+                return GenerateAdditionalInfoPamSectionRows(connection);
+            }
+
+            List<OverviewRow> result = new List<OverviewRow>();
+
+            if (connection.UpdateDateTime != null)
+            {
+                result.Add(new OverviewRowAudit
+                {
+                    ClassName = "ModifiedOn",
+                    Label = Properties.UIResources.lblModifiedOn,
+                    Value = GetRowValueDate(connection.UpdateDateTime, true),
+                    DateAgo = GetRowValueDateAgo(connection.UpdateDateTime),
+                    User = connection.UpdatedBy
+                });
+            }
+
+            return result.ToArray();
+        }
+
         private static OverviewRow[] GenerateAsset(ConnectionMetaInformation connectionMetaInformation)
         {
             // The leading spacer is always present, so the result has at least one element even
@@ -756,8 +783,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             List<OverviewRow> result = new List<OverviewRow>();
 
-            // An unknown type stops the loop with break, so any later types on the same entry are
-            // skipped, not only the unknown one.
+            // An unknown type is logged and skipped; the later types of the same entry are still
+            // exported.
             foreach (var connectionTypeInfo in connection.DataEntry.ConnectionTypes)
             {
                 var typeDescriptor = DataEntryConnectionTypeManager.Find(engine, connectionTypeInfo.DataEntryConnectionType, connectionTypeInfo.SubConnectionType);
@@ -765,7 +792,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (typeDescriptor == null)
                 {
                     LogManager.LogInfo($"No type descriptor for {connectionTypeInfo.DataEntryConnectionType}-{connectionTypeInfo.SubConnectionType}");
-                    break;
+                    continue;
                 }
 
                 result.AddRange(typeDescriptor.ExportToHtml(connection, parameters));
@@ -1177,6 +1204,25 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return result.Where(x => !string.IsNullOrWhiteSpace(x.Value)).ToArray();
         }
 
+        /// <summary>
+        /// Adds one keyword row when the entry has keywords. Blank keywords are left out.
+        /// </summary>
+        private static void GenerateKeywords(ConnectionEngine engine, Connection connection, ConnectionMetaInformation metaInformation, List<OverviewRow> result)
+        {
+            var keywords = (metaInformation.Keywords ?? Array.Empty<string>()).Where(x => !string.IsNullOrWhiteSpace(x)).ToArray();
+
+            if (keywords.Any())
+            {
+                result.Add(new OverviewRowKeyword
+                {
+                    ClassName = "Keywords",
+                    Label = Properties.UIResources.lblKeywords,
+                    Value = string.Join(" ", keywords),
+                    Keywords = keywords
+                });
+            }
+        }
+
         private static OverviewRow[] GeneratePamProviderSectionRows(ConnectionEngine engine, Connection connection, HtmlExportParameters parameters)
         {
             EngineCurrencyManager.AssertNotNull(ref engine);
@@ -1283,6 +1329,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static OverviewWarning[] GenerateWarnings(ConnectionEngine engine, Connection connection, HtmlExportParameters parameters)
         {
             EngineCurrencyManager.AssertNotNull(ref engine);
+
+            // An empty selection has no first entry, and so no warnings.
+            if (connection == null)
+            {
+                return Array.Empty<OverviewWarning>();
+            }
 
             // PAM entries show only PAM warnings. The seal, risky-event and state checks below are
             // skipped for them.
