@@ -21,7 +21,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool IsOffline { get; set; }
 
-        public Connection FindConnectionGroup(string groupName) => DataSource.Folders.FirstOrDefault(x => x.ConnectionType == ConnectionType.Group && x.Name == groupName);
+        public Connection FindConnectionGroup(string groupName) => DataSource.Folders.FirstOrDefault(x => x.Name == groupName);
     }
 
     public class EngineContext
