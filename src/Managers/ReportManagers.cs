@@ -31,7 +31,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             var cssText = ManifestManager.GetText(cssResource);
 
-            return asStyleTag ? "<style type=\"text/css\">" + cssText + "</style>" : cssText;
+            return asStyleTag ? HtmlAssetManager.GetAssetHtmlCss(cssResource, true, cssText) : cssText;
         }
     }
 
