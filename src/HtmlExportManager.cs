@@ -191,16 +191,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 // The PAM and provider images only fill in when no SVG was found above. Because
                 // the cast is null when the descriptor is of another type, the sub-type is read
                 // only for matching descriptors.
-                var img = (typeDescriptor as AnyIdentityPamDescriptor)?.GetLargeImage(connection.PAM.ConnectionSubType);
-                if (img != null && imageString == null)
+                var pamImage = (typeDescriptor as AnyIdentityPamDescriptor)?.GetLargeImage(connection.PAM.ConnectionSubType);
+                if (pamImage != null && imageString == null)
                 {
-                    imageString = ImageToBase64WithHtmlTag(img);
+                    imageString = ImageToBase64WithHtmlTag(pamImage);
                 }
 
-                var img2 = (typeDescriptor as AnyIdentityPamProviderTypeDescriptor)?.GetLargeImage(connection.PAMProvider.ConnectionSubType);
-                if (img2 != null && imageString == null)
+                var pamProviderImage = (typeDescriptor as AnyIdentityPamProviderTypeDescriptor)?.GetLargeImage(connection.PAMProvider.ConnectionSubType);
+                if (pamProviderImage != null && imageString == null)
                 {
-                    imageString = ImageToBase64WithHtmlTag(img2);
+                    imageString = ImageToBase64WithHtmlTag(pamProviderImage);
                 }
 
                 // A non-empty result from the steps above ends the search here. An empty string
@@ -722,24 +722,24 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 {
                     var url = ProtocolHandlerManager.GenerateUriAction(ProtocolHandlerAction.WebLinkShow, typeDescriptor.DeprecatedURLLink);
 
-                    var ab1 = new ActionButton
+                    var moreInformationButton = new ActionButton
                     {
                         Url = url,
                         LinkMessage = Properties.UIResources.lblClickHereForMoreInformation
                     };
 
-                    actionButtons.Add(ab1);
+                    actionButtons.Add(moreInformationButton);
                 }
                 // The hide action uses the same id as the warning, so hiding it makes the final
                 // WarningIsHidden filter drop it on later exports.
                 var urlHide = ProtocolHandlerManager.GenerateUriAction(ProtocolHandlerAction.DashboardWarningHide, typeDescriptor.DeprecatedCustomID);
-                ActionButton ab3 = new ActionButton
+                ActionButton hideButton = new ActionButton
                 {
                     Url = urlHide,
                     LinkMessage = Properties.UIResources.lblDontShowThisMessageAgain
                 };
 
-                actionButtons.Add(ab3);
+                actionButtons.Add(hideButton);
 
                 var itemDeprecated = new DashboardWarning
                 {
@@ -753,23 +753,23 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (typeDescriptor != null && typeDescriptor.IsExcludedFromFree && RegistrationManager.IsFree(engine))
             {
-                var txt2 = string.Format(Properties.MsgResources.ALicenseIsRequiredAnEntryOfTypeXCannotBeUsedOnAFreeVersionOfRDM, typeDescriptor.Name);
+                var freeLicenseMessage = string.Format(Properties.MsgResources.ALicenseIsRequiredAnEntryOfTypeXCannotBeUsedOnAFreeVersionOfRDM, typeDescriptor.Name);
                 var actionButtons = new List<ActionButton>();
                 // The id combines a fixed prefix with the type id, so hiding the warning applies
                 // to every entry of that type.
                 var urlHide = ProtocolHandlerManager.GenerateUriAction(ProtocolHandlerAction.DashboardWarningHide, "FreeLicenseWarning-" + typeDescriptor.TypeID);
-                var ab3 = new ActionButton
+                var hideButton = new ActionButton
                 {
                     Url = urlHide,
                     LinkMessage = Properties.UIResources.lblDontShowThisMessageAgain
                 };
 
-                actionButtons.Add(ab3);
+                actionButtons.Add(hideButton);
 
                 var itemFree = new DashboardWarning
                 {
                     Id = "FreeLicenseWarning-" + typeDescriptor.TypeID,
-                    Message = txt2,
+                    Message = freeLicenseMessage,
                     ActionButtons = actionButtons.ToArray()
                 };
 
@@ -929,28 +929,28 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (!string.IsNullOrEmpty(connection.MetaInformation.ContactLinkID))
             {
-                var AssetOwner = FormatContactLink(engine, connection);
-                if (!string.IsNullOrEmpty(AssetOwner))
+                var assetOwner = FormatContactLink(engine, connection);
+                if (!string.IsNullOrEmpty(assetOwner))
                 {
                     result.Add(new OverviewRow
                     {
                         ClassName = "Employee",
                         Label = Properties.UIResources.lblAsset + " - " + Properties.UIResources.lblOwner,
-                        Value = AssetOwner
+                        Value = assetOwner
                     });
                 }
             }
 
             if (!string.IsNullOrEmpty(connection.MetaInformation.TeamLinkID))
             {
-                var Team = FormatTeamLink(engine, connection);
-                if (!string.IsNullOrEmpty(Team))
+                var team = FormatTeamLink(engine, connection);
+                if (!string.IsNullOrEmpty(team))
                 {
                     result.Add(new OverviewRow
                     {
                         ClassName = "Team",
                         Label = Properties.UIResources.lblTeam,
-                        Value = Team
+                        Value = team
                     });
                 }
             }
@@ -1164,28 +1164,28 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (!string.IsNullOrEmpty(connection.MetaInformation.ContactLinkID))
             {
-                var AssetOwner = FormatContactLink(engine, connection);
-                if (!string.IsNullOrEmpty(AssetOwner))
+                var assetOwner = FormatContactLink(engine, connection);
+                if (!string.IsNullOrEmpty(assetOwner))
                 {
                     result.Add(new OverviewRow
                     {
                         ClassName = "Employee",
                         Label = Properties.UIResources.lblAsset + " - " + Properties.UIResources.lblOwner,
-                        Value = AssetOwner
+                        Value = assetOwner
                     });
                 }
             }
 
             if (!string.IsNullOrEmpty(connection.MetaInformation.TeamLinkID))
             {
-                var Team = FormatTeamLink(engine, connection);
-                if (!string.IsNullOrEmpty(Team))
+                var team = FormatTeamLink(engine, connection);
+                if (!string.IsNullOrEmpty(team))
                 {
                     result.Add(new OverviewRow
                     {
                         ClassName = "Team",
                         Label = Properties.UIResources.lblTeam,
-                        Value = Team
+                        Value = team
                     });
                 }
             }
@@ -1266,16 +1266,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // Null-safe: a null account or an empty checkout list adds no checkout warnings.
             if (!pamAccount?.Checkouts.IsNullOrEmpty() ?? false)
             {
-                var conn = pamAccount.Checkouts.FirstOrDefault(x => x.Status == PamCheckoutStatus.CheckedOut);
+                var checkout = pamAccount.Checkouts.FirstOrDefault(x => x.Status == PamCheckoutStatus.CheckedOut);
                 
-                if (conn != null)
+                if (checkout != null)
                 {
-                    result.Add(new OverviewWarning(string.Format(Properties.UIResources.lblCheckedOutByX, conn.UserName), Properties.UIResources.lblCheckedOut, WarningStateColor.Information));
+                    result.Add(new OverviewWarning(string.Format(Properties.UIResources.lblCheckedOutByX, checkout.UserName), Properties.UIResources.lblCheckedOut, WarningStateColor.Information));
                 }
                 
-                var conn2 = pamAccount.Checkouts.FirstOrDefault(x => x.Status == PamCheckoutStatus.LockedDueFailedToUpdatePermissions);
+                var lockedCheckout = pamAccount.Checkouts.FirstOrDefault(x => x.Status == PamCheckoutStatus.LockedDueFailedToUpdatePermissions);
                 
-                if (conn2 != null)
+                if (lockedCheckout != null)
                 {
                     result.Add(new OverviewWarning(string.Empty, Properties.MsgResources.PAMCredentialHasBeenLockedDueInabilityRevokePrivilegedRightsDuringCheckIn, WarningStateColor.Error));
                 }
@@ -1288,14 +1288,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             // Web mode hides variable values in sub-entries too. Level 1 is passed when variables
             // are applied to them.
-            bool sensitive = parameters.Mode == HtmlExportMode.Web;
+            bool hideVariables = parameters.Mode == HtmlExportMode.Web;
             List<SubConnectionOverview> subConnectionOverviews = new List<SubConnectionOverview>();
             EngineCurrencyManager.AssertNotNull(ref engine);
 
             foreach (var subConnection in connection.GetChildrenSorted(engine))
             {
                 var subOverviewItem = new SubConnectionOverview();
-                var computedSubConnection = VariableManager.ApplyVariables(engine, false, sensitive, subConnection, 1);
+                var computedSubConnection = VariableManager.ApplyVariables(engine, false, hideVariables, subConnection, 1);
 
                 subOverviewItem.Title = computedSubConnection.GetNameExpanded(engine);
                 subOverviewItem.SubTitle = ConnectionTypeManager.GetTypeName(engine, computedSubConnection);
