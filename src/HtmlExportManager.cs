@@ -32,7 +32,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         
         #region Methods
 
-        public static Color ActionButtonColor => ImagePaletteManager.GetPaletteColorAsColor(Daldevel.Images.ImagePaletteType.BlueShade0_0);
+        public static Color ActionButtonColor => ImagePaletteManager.GetPaletteColorAsColor(ImagePaletteType.BlueShade0_0);
         
         /// <summary>
         /// Builds the clipboard diagnostic page as bytes, using a private Handlebars instance
@@ -297,8 +297,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     {
                         // Cells keep their line breaks through the preserveBreaks class, since
                         // multi-line values are joined with CRLF.
-                        var className = "preserveBreaks";
-                        return $"<td class=\"data-section--value {className}\">{col}</td>";
+                        return $"<td class=\"data-section--value preserveBreaks\">{col}</td>";
                     })) + "</tr>";
                 })))
                 .Append("</tbody>")
@@ -974,7 +973,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 });
             }
 
-            AddOverview(connection.CyberArkAccount.Name, "Name", Daldevel.RemoteDesktopManager.Properties.UIResources.lblName);
+            AddOverview(connection.CyberArkAccount.Name, "Name", Properties.UIResources.lblName);
             AddOverview(connection.CyberArkAccount.Address, "Address", Properties.UIResources.lblAddress);
             AddOverview(connection.CyberArkAccount.Domain, "Domain", Properties.UIResources.lblDomain);
             AddOverview(connection.CyberArkAccount.PlatformID, "Platform", Properties.UIResources.lblPlatform);
@@ -1501,7 +1500,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (accessRequests.Length == 0)
             {
-                return new List<TemporaryAccessWarning>().ToArray();
+                return Array.Empty<TemporaryAccessWarning>();
             }
 
             var result = new List<TemporaryAccessWarning>();
